@@ -78,9 +78,8 @@ public static class MyWaitUtil<T>
             {
                 // This goes to standard output, the same stream the recognized text is written to.
                 Console.WriteLine("Error or Canceled");
-                // Returns default(T) rather than throwing, so for the reference types used here
-                // the caller gets null.
-                return default(T);
+                // Rethrows the operation's own error, so the caller sees the real cause.
+                throw task.ErrorCode ?? new OperationCanceledException();
             }
 
             // Wait for 1ms

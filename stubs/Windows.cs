@@ -16,6 +16,7 @@ namespace Windows.Foundation
     public interface IAsyncOperation<T>
     {
         AsyncStatus Status { get; }
+        Exception ErrorCode { get; }
         T GetResults();
     }
 
@@ -41,6 +42,11 @@ namespace Windows.Foundation
                     default: return AsyncStatus.Started;
                 }
             }
+        }
+
+        public Exception ErrorCode
+        {
+            get { return task.Exception?.InnerException; }
         }
 
         public T GetResults()

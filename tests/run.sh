@@ -8,5 +8,6 @@ check() {
 check "image text" "$(dotnet run --no-build -- tests/hello.png; echo end)" "$(printf 'Hello from OCRModule\nSecond line 42\nend')"
 check "no argument" "$(dotnet run --no-build)" ""
 check "missing path" "$(dotnet run --no-build -- tests/missing.png 2>/dev/null | head -n 1)" "Error or Canceled"
+check "missing path cause" "$(dotnet run --no-build -- tests/missing.png 2>&1 | grep -o -m 1 'System.IO.FileNotFoundException')" "System.IO.FileNotFoundException"
 echo "$passed passed, $failed failed"
 [ "$failed" -eq 0 ]
