@@ -32,6 +32,9 @@ class OCRModule
     {
         // Always use TryCreateFromUserProfileLanguages in this case to correctly read the text.
         OcrEngine ocrEngine = OcrEngine.TryCreateFromUserProfileLanguages();
+        // It is null when no language of the user profile has OCR support installed.
+        if (ocrEngine == null)
+            throw new InvalidOperationException("No OCR language of the user profile is installed");
 
         // Recognize text from image
         OcrResult ocrResult = await MyWaitUtil<OcrResult>.GetResultWithWaiting(ocrEngine.RecognizeAsync(bitmap));
