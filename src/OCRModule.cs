@@ -37,8 +37,7 @@ class OCRModule
             throw new InvalidOperationException("No OCR language of the user profile is installed");
 
         // Recognize text from image
-        OcrResult ocrResult = await MyWaitUtil<OcrResult>.GetResultWithWaiting(ocrEngine.RecognizeAsync(bitmap));
-        return ocrResult;
+        return await MyWaitUtil<OcrResult>.GetResultWithWaiting(ocrEngine.RecognizeAsync(bitmap));
     }
 
     /// <param name="path">Specify a file path that contains a text to OCR</param>
